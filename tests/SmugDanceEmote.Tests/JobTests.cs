@@ -38,4 +38,38 @@ public class JobTests
         Assert.Equal(new[] { "Enable Screen Filter = true", "Retro Badge = true", "REDtro VR Badge = false" }, Config(folder).Split('\n').Where(l => l.Contains(" = ")));
         Assert.Equal("the stage through matRetroBadge", Waits(PlayIn(folder, "wait 0.1"))[0].Groups[3].Value);
     }
+
+    [Fact]
+    public void Smug_Dance_fades_in_over_8_seconds_and_out_six_times_as_fast_and_no_other_emote_starts_it()
+    {
+        var output = Play("emote Dance", "wait 1", "emote Smug Dance", "wait 4", "wait 4", "emote none", "wait 0.5", "wait 1");
+        Assert.Contains("no emote named Dance", output);
+        Assert.Equal(new[] { "0.000", "0.500", "1.000", "0.625", "0.000" }, Waits(output).Select(w => w.Groups[2].Value));
+    }
+
+    [Fact]
+    public void Moving_faster_than_4_units_a_second_or_pressing_a_button_cancels_the_dance()
+    {
+        var output = Play("emote Smug Dance", "move 4", "wait 1", "move 5", "wait 0.02", "move 0", "emote Smug Dance", "wait 1", "press", "wait 0.02");
+        Assert.Equal(new[] { "Smug Dance", "none", "Smug Dance", "none" }, Waits(output).Select(w => w.Groups[1].Value));
+    }
+
+    [Fact]
+    public void The_dancing_players_screen_is_distorted_by_the_intensity_unless_the_filter_is_off()
+    {
+        var output = Play("wait 0.1", "emote Smug Dance", "wait 2", "set Enable Screen Filter = false", "wait 0.1");
+        Assert.Equal(new[] { "the stage", "the stage through matPeaceAndTranquility(Clone) _DistortionPower=0.25", "the stage" }, Waits(output).Select(w => w.Groups[3].Value));
+    }
+
+    [Fact]
+    public void The_first_badge_switched_on_draws_the_screen_with_depth_normals_and_each_stage_shuffles_the_list()
+    {
+        var output = Play(new[] { "set REDtro VR Badge = true", "wait 0.1", "set Retro Badge = true", "wait 0.1" }.Concat(Enumerable.Repeat("stage\nwait 0.1", 20)).ToArray());
+        var waits = Waits(output);
+        Assert.Equal(new[] { "the stage through matREDtroVRBadge", "the stage through matRetroBadge" }, waits.Take(2).Select(w => w.Groups[3].Value));
+        Assert.All(waits, w => Assert.Equal("DepthNormals", w.Groups[4].Value));
+        var lists = After(output, "screen filters: ");
+        Assert.Equal(lists.Select(l => "the stage through " + l.Split(", ")[0]), waits.Skip(2).Select(w => w.Groups[3].Value));
+        Assert.Equal(2, lists.Distinct().Count());
+    }
 }
