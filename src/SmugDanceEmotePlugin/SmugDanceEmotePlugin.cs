@@ -89,6 +89,9 @@ namespace SmugDanceEmote
             On.RoR2.HealthComponent.Awake += HealthComponent_Awake;
 
             SceneManager.activeSceneChanged += SceneManager_activeSceneChanged;
+
+            DeathWish.matEXBoss = assetBundle.LoadAsset<Material>("Assets/Materials/matEXBoss.mat");
+            DeathWish.Init();
         }
 
         private void HealthComponent_Awake(On.RoR2.HealthComponent.orig_Awake orig, RoR2.HealthComponent self)
@@ -551,7 +554,7 @@ namespace SmugDanceEmote
 
             private static void GenericGameEvents_OnTakeDamage(DamageReport damageReport)
             {
-                if(NetworkServer.active && damageReport.victimMaster && damageReport.victimMaster.inventory)
+                if(NetworkServer.active && DamageAPI.HasModdedDamageType(damageReport.damageInfo, destroyItemDamageType) && damageReport.victimMaster && damageReport.victimMaster.inventory)
                 {
                     var itemOrder = damageReport.victimMaster.inventory.itemAcquisitionOrder;
                     if(itemOrder.Count > 0)
@@ -679,7 +682,7 @@ namespace SmugDanceEmote
                                     var meteorPosition = member.body.footPosition;
                                     var vector2 = UnityEngine.Random.insideUnitCircle * effectRadius;
                                     meteorPosition.x += vector2.x;
-                                    meteorPosition.y += vector2.y;
+                                    meteorPosition.z += vector2.y;
 
                                     EffectManager.SpawnEffect(meteorStormController.warningEffectPrefab, new EffectData
                                     {
