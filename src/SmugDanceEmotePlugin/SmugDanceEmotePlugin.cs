@@ -197,7 +197,7 @@ namespace SmugDanceEmote
 
             public void FixedUpdate()
             {
-                if (playing)
+                if (playing && CustomEmotesAPI.localMapper && CustomEmotesAPI.localMapper.h == gameObject)
                 {
                     if (ShouldCancelEmote())
                     {
@@ -368,6 +368,7 @@ namespace SmugDanceEmote
                 On.EntityStates.Missions.BrotherEncounter.PreEncounter.OnEnter += PreEncounter_OnEnter;
                 On.EntityStates.Missions.BrotherEncounter.Phase1.OnEnter += Phase1_OnEnter;
                 On.EntityStates.Missions.BrotherEncounter.EncounterFinished.OnEnter += EncounterFinished_OnEnter;
+                Run.onRunDestroyGlobal += run => encounterExists = false;
                 On.RoR2.EquipmentSlot.OnEquipmentExecuted += EquipmentSlot_OnEquipmentExecuted;
 
                 akStateBossPhase = AkSoundEngine.GetIDFromString("bossPhase");
@@ -583,6 +584,15 @@ namespace SmugDanceEmote
                     On.EntityStates.BrotherMonster.HoldSkyLeap.FixedUpdate += HoldSkyLeap_FixedUpdate;
                     On.EntityStates.BrotherMonster.ExitSkyLeap.OnEnter += ExitSkyLeap_OnEnter;
                     On.EntityStates.BrotherMonster.UltChannelState.FireWave += UltChannelState_FireWave;
+                }
+                else
+                {
+                    On.EntityStates.BrotherMonster.WeaponSlam.FixedUpdate -= WeaponSlam_FixedUpdate;
+                    On.EntityStates.BrotherMonster.SprintBash.OnEnter -= SprintBash_OnEnter;
+                    On.EntityStates.BrotherMonster.HoldSkyLeap.OnEnter -= HoldSkyLeap_OnEnter;
+                    On.EntityStates.BrotherMonster.HoldSkyLeap.FixedUpdate -= HoldSkyLeap_FixedUpdate;
+                    On.EntityStates.BrotherMonster.ExitSkyLeap.OnEnter -= ExitSkyLeap_OnEnter;
+                    On.EntityStates.BrotherMonster.UltChannelState.FireWave -= UltChannelState_FireWave;
                 }
             }
 

@@ -49,8 +49,9 @@ music.currentTrack = MusicTrackCatalog.FindMusicTrackDef("muSong13");
 var panel = new GameObject("HUD").AddComponent<ObjectivePanelController>();
 panel.currentMaster = player.master;
 var camera = NewCamera();
+var run = new GameObject("Run").AddComponent<Run>();
 var emote = "none";
-CustomEmotesAPI.animChanged += (name, _) => emote = name;
+CustomEmotesAPI.animChanged += (name, dancer) => emote = dancer == mapper ? name : emote;
 EntityState mithrixState = null;
 var screen = new RenderTexture();
 
@@ -74,6 +75,17 @@ for (string line; (line = Console.ReadLine()) != null;)
                 SceneManager.activeSceneChanged?.Invoke(new Scene(), new Scene());
                 camera = NewCamera();
                 Console.WriteLine("screen filters: " + string.Join(", ", SmugDanceEmotePostProcessing.ScreenFilters.list.Select(f => f.asset)));
+                break;
+            case "ally": // another player joins, plays emote NAME and runs off at 5 units a second
+                var ally = Spawn("CommandoBody", TeamIndex.Player, Vector3.zero);
+                var allyMapper = Model(ally, "mdlCommando").gameObject.AddComponent<BoneMapper>();
+                allyMapper.h = ally.gameObject;
+                CustomEmotesAPI.animChanged(arg, allyMapper);
+                ally.characterMotor.velocity = new Vector3(5f, 0f, 0f);
+                break;
+            case "run": // the run ends (the team is wiped, or the players leave it) and a new one starts
+                UnityEngine.Object.Destroy(run.gameObject);
+                run = new GameObject("Run").AddComponent<Run>();
                 break;
             case "set":
                 var option = arg.Split('=');

@@ -1,5 +1,5 @@
 // Stand-in for BepInEx 5 (BepInEx.dll): the plug-in attributes, the plug-in's base class, Paths, and a ConfigFile that reads and
-// writes its .cfg file. Written from its callers.
+// writes its .cfg file.
 using System.Globalization;
 using BepInEx.Configuration;
 

@@ -1,4 +1,4 @@
-// Stand-in for CustomEmotesAPI: registered emotes, played on the local player's BoneMapper. Written from its callers.
+// Stand-in for CustomEmotesAPI: registered emotes, played on the local player's BoneMapper.
 using UnityEngine;
 
 namespace EmotesAPI

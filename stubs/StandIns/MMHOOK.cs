@@ -26,15 +26,13 @@ namespace On.RoR2
     public static class SceneCamera
     {
         public delegate void orig_Awake(Game.SceneCamera self);
-        public delegate void hook_Awake(orig_Awake orig, Game.SceneCamera self);
-        public static hook_Awake Awake;
+        public static Action<orig_Awake, Game.SceneCamera> Awake;
     }
 
     public static class HealthComponent
     {
         public delegate void orig_Awake(Game.HealthComponent self);
-        public delegate void hook_Awake(orig_Awake orig, Game.HealthComponent self);
-        public static hook_Awake Awake;
+        public static Action<orig_Awake, Game.HealthComponent> Awake;
     }
 
     public static class MusicController
@@ -47,15 +45,13 @@ namespace On.RoR2
     public static class MusicTrackCatalog
     {
         public delegate void orig_SetEntries(Game.MusicTrackDef[] newMusicTrackDefs);
-        public delegate void hook_SetEntries(orig_SetEntries orig, Game.MusicTrackDef[] newMusicTrackDefs);
-        public static hook_SetEntries SetEntries;
+        public static Action<orig_SetEntries, Game.MusicTrackDef[]> SetEntries;
     }
 
     public static class EquipmentSlot
     {
         public delegate void orig_OnEquipmentExecuted(Game.EquipmentSlot self);
-        public delegate void hook_OnEquipmentExecuted(orig_OnEquipmentExecuted orig, Game.EquipmentSlot self);
-        public static hook_OnEquipmentExecuted OnEquipmentExecuted;
+        public static Action<orig_OnEquipmentExecuted, Game.EquipmentSlot> OnEquipmentExecuted;
     }
 }
 
@@ -64,22 +60,19 @@ namespace On.EntityStates.Missions.BrotherEncounter
     public static class PreEncounter
     {
         public delegate void orig_OnEnter(Encounter.PreEncounter self);
-        public delegate void hook_OnEnter(orig_OnEnter orig, Encounter.PreEncounter self);
-        public static hook_OnEnter OnEnter;
+        public static Action<orig_OnEnter, Encounter.PreEncounter> OnEnter;
     }
 
     public static class Phase1
     {
         public delegate void orig_OnEnter(Encounter.Phase1 self);
-        public delegate void hook_OnEnter(orig_OnEnter orig, Encounter.Phase1 self);
-        public static hook_OnEnter OnEnter;
+        public static Action<orig_OnEnter, Encounter.Phase1> OnEnter;
     }
 
     public static class EncounterFinished
     {
         public delegate void orig_OnEnter(Encounter.EncounterFinished self);
-        public delegate void hook_OnEnter(orig_OnEnter orig, Encounter.EncounterFinished self);
-        public static hook_OnEnter OnEnter;
+        public static Action<orig_OnEnter, Encounter.EncounterFinished> OnEnter;
     }
 }
 
@@ -88,38 +81,32 @@ namespace On.EntityStates.BrotherMonster
     public static class WeaponSlam
     {
         public delegate void orig_FixedUpdate(Mithrix.WeaponSlam self);
-        public delegate void hook_FixedUpdate(orig_FixedUpdate orig, Mithrix.WeaponSlam self);
-        public static hook_FixedUpdate FixedUpdate;
+        public static Action<orig_FixedUpdate, Mithrix.WeaponSlam> FixedUpdate;
     }
 
     public static class SprintBash
     {
         public delegate void orig_OnEnter(Mithrix.SprintBash self);
-        public delegate void hook_OnEnter(orig_OnEnter orig, Mithrix.SprintBash self);
-        public static hook_OnEnter OnEnter;
+        public static Action<orig_OnEnter, Mithrix.SprintBash> OnEnter;
     }
 
     public static class HoldSkyLeap
     {
         public delegate void orig_OnEnter(Mithrix.HoldSkyLeap self);
-        public delegate void hook_OnEnter(orig_OnEnter orig, Mithrix.HoldSkyLeap self);
-        public static hook_OnEnter OnEnter;
+        public static Action<orig_OnEnter, Mithrix.HoldSkyLeap> OnEnter;
         public delegate void orig_FixedUpdate(Mithrix.HoldSkyLeap self);
-        public delegate void hook_FixedUpdate(orig_FixedUpdate orig, Mithrix.HoldSkyLeap self);
-        public static hook_FixedUpdate FixedUpdate;
+        public static Action<orig_FixedUpdate, Mithrix.HoldSkyLeap> FixedUpdate;
     }
 
     public static class ExitSkyLeap
     {
         public delegate void orig_OnEnter(Mithrix.ExitSkyLeap self);
-        public delegate void hook_OnEnter(orig_OnEnter orig, Mithrix.ExitSkyLeap self);
-        public static hook_OnEnter OnEnter;
+        public static Action<orig_OnEnter, Mithrix.ExitSkyLeap> OnEnter;
     }
 
     public static class UltChannelState
     {
         public delegate void orig_FireWave(Mithrix.UltChannelState self);
-        public delegate void hook_FireWave(orig_FireWave orig, Mithrix.UltChannelState self);
-        public static hook_FireWave FireWave;
+        public static Action<orig_FireWave, Mithrix.UltChannelState> FireWave;
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for MysticsRisky2Utils, which here also speaks for Risk of Options (its options menu and mod info): configurable values,
-// damage events and model overlays. Written from its callers.
+// damage events and model overlays.
 using BepInEx.Configuration;
 using MysticsRisky2Utils.SoftDependencies;
 using RoR2;
@@ -30,7 +30,7 @@ namespace MysticsRisky2Utils.ConfigOptions
 
     public static class ConfigurableValue
     {
-        // The three arguments after the description are passed as null, null and false, and this stand-in has no use for them.
+        // The plug-in passes null, null and false after the description; they change nothing here.
         public static ConfigurableValue<bool> CreateBool(string modGUID, string modName, ConfigFile configFile, string section, string key, bool defaultValue, string description = "",
             object unused1 = null, object unused2 = null, bool unused3 = false, Action<bool> onChanged = null)
         {

@@ -1,4 +1,4 @@
-// Stand-in for R2API (R2API.Core, R2API.DamageType, R2API.Language): language tokens and modded damage types. Written from its callers.
+// Stand-in for R2API (R2API.Core, R2API.DamageType, R2API.Language): language tokens and modded damage types.
 using RoR2;
 
 namespace R2API

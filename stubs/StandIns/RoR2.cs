@@ -1,4 +1,4 @@
-// Stand-in for Risk of Rain 2's Assembly-CSharp (RoR2, EntityStates) with KinematicCharacterController, written from its callers.
+// Stand-in for Risk of Rain 2's Assembly-CSharp (RoR2, EntityStates) with KinematicCharacterController.
 // Hooked methods run through their On.* hooks; what the game would only show is printed.
 using EntityStates;
 using MysticsRisky2Utils;
@@ -301,6 +301,12 @@ namespace RoR2
     public class EquipmentSlot : MonoBehaviour
     {
         public void OnEquipmentExecuted() => Hooks.Chain<On.RoR2.EquipmentSlot.orig_OnEquipmentExecuted>(On.RoR2.EquipmentSlot.OnEquipmentExecuted, self => Debug.Log($"{self.gameObject.name} uses its equipment"))(this);
+    }
+
+    public class Run : MonoBehaviour
+    {
+        public static Action<Run> onRunDestroyGlobal;
+        public void OnDestroy() => onRunDestroyGlobal?.Invoke(this);
     }
 
     public class CharacterModel : MonoBehaviour { public CharacterBody body; }

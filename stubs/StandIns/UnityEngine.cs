@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine assemblies, written from its callers: objects, components, maths, and a Graphics.Blit that draws
+// Stand-in for Unity's UnityEngine assemblies: objects, components, maths, and a Graphics.Blit that draws
 // nothing but leaves in the destination what was drawn.
 using System.Reflection;
 

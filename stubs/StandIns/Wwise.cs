@@ -1,4 +1,4 @@
-// Stand-in for the Wwise sound engine's C# API (AkSoundEngine): its ids and state groups. Written from its callers.
+// Stand-in for the Wwise sound engine's C# API (AkSoundEngine): its ids and state groups.
 using System.Text;
 
 public static class AkSoundEngine

@@ -50,7 +50,7 @@ public class JobTests
     [Fact]
     public void Moving_faster_than_4_units_a_second_or_pressing_a_button_cancels_the_dance()
     {
-        var output = Play("emote Smug Dance", "move 4", "wait 1", "move 5", "wait 0.02", "move 0", "emote Smug Dance", "wait 1", "press", "wait 0.02");
+        var output = Play("emote Smug Dance", "move 4", "ally Smug Dance", "wait 1", "move 5", "wait 0.02", "move 0", "emote Smug Dance", "wait 1", "press", "wait 0.02");
         Assert.Equal(new[] { "Smug Dance", "none", "Smug Dance", "none" }, Waits(output).Select(w => w.Groups[1].Value));
     }
 
@@ -81,8 +81,8 @@ public class JobTests
         Assert.DoesNotContain("takes force", off);
         Assert.Equal(new[] { "", "" }, After(off, "mdl").Select(l => l.Split("overlays: ")[1]));
         File.WriteAllText(Path.Combine(folder, "BepInEx", "config", "TheMysticSword-SmugDanceEmote.cfg"), Config(folder).Replace("Death Wish = false", "Death Wish = true"));
-        var on = PlayIn(folder, "mithrix WeaponSlam", "wait 0.1", "show");
-        Assert.Contains("CommandoBody takes force", on);
+        var on = PlayIn(folder, "mithrix WeaponSlam", "wait 0.1", "show", "set Death Wish = false", "mithrix WeaponSlam", "wait 0.1", "set Death Wish = true", "mithrix WeaponSlam", "wait 0.1");
+        Assert.Equal(2, After(on, "CommandoBody takes force").Length);
         Assert.Equal(new[] { "Commando overlays: ", "Brother overlays: matEXBoss" }, After(on, "mdl"));
     }
 
@@ -90,7 +90,7 @@ public class JobTests
     public void Death_Wish_fight_shows_its_objectives_until_it_ends_and_fails_each_bonus()
     {
         var output = Play("set Death Wish = true", "boss PreEncounter", "show", "boss Phase1", "show", "equipment", "hurt 0.2", "show", "hurt 0.1", "show",
-            "boss PreEncounter", "show", "boss EncounterFinished", "show", "set Death Wish = false", "boss Phase1", "show");
+            "boss PreEncounter", "show", "run", "show", "boss Phase1", "boss EncounterFinished", "show", "set Death Wish = false", "boss Phase1", "show");
         const string fight = "Defeat <color=#AB9AD3>Mithrix EX</color> | ";
         const string bonuses = "<color=#AB9AD3>Bonus:</color> Complete without using Equipment! | <color=#AB9AD3>Bonus:</color> Don't let your HP drop to 10%!";
         Assert.Equal(new[]
@@ -100,6 +100,7 @@ public class JobTests
             fight + "<color=red>Bonus Failed: Complete without using Equipment!</color> | <color=#AB9AD3>Bonus:</color> Don't let your HP drop to 10%!",
             fight + "<color=red>Bonus Failed: Complete without using Equipment!</color> | <color=red>Bonus Failed: Don't let your HP drop to 10%!</color>",
             fight + bonuses,
+            "",
             "",
             "",
         }, After(output, "objectives: "));
