@@ -318,7 +318,7 @@ namespace SmugDanceEmote
             public static BodyIndex brotherHurtBodyIndex;
 
             public static uint akStateBossPhase;
-            private static uint olda;
+            private static uint oldState;
             private static string oldTrack;
 
             public static GameObject objectiveDummy1;
@@ -390,12 +390,12 @@ namespace SmugDanceEmote
                 if (activeDeathWish)
                 {
                     AkSoundEngine.GetState(akStateBossPhase, out uint state);
-                    if (state != olda)
+                    if (state != oldState)
                     {
                         Chat.AddMessage(state.ToString());
                     }
 
-                    olda = state;
+                    oldState = state;
 
                     if (newTrack.cachedName != oldTrack)
                     {
@@ -636,14 +636,14 @@ namespace SmugDanceEmote
                 self.characterMotor.Motor.SetPositionAndRotation(new Vector3(pos.x, self.characterBody.transform.position.y, pos.z), Quaternion.identity);
             }
 
-            private static Vector3 leapspd;
+            private static Vector3 leapVelocity;
 
             private static void HoldSkyLeap_FixedUpdate(On.EntityStates.BrotherMonster.HoldSkyLeap.orig_FixedUpdate orig, EntityStates.BrotherMonster.HoldSkyLeap self)
             {
                 orig(self);
                 if (self.characterBody.master.aiComponents.Length != 0 && self.characterBody.master.aiComponents[0].currentEnemy != null)
                 {
-                    self.characterBody.transform.position = Vector3.SmoothDamp(self.characterBody.transform.position, self.characterBody.master.aiComponents[0].currentEnemy.lastKnownBullseyePosition.Value, ref leapspd, 3f);
+                    self.characterBody.transform.position = Vector3.SmoothDamp(self.characterBody.transform.position, self.characterBody.master.aiComponents[0].currentEnemy.lastKnownBullseyePosition.Value, ref leapVelocity, 3f);
                 }
             }
 
@@ -690,9 +690,9 @@ namespace SmugDanceEmote
                                 for (int i = 0; i < meteorCount; i++)
                                 {
                                     var meteorPosition = member.body.footPosition;
-                                    var vector2 = UnityEngine.Random.insideUnitCircle * effectRadius;
-                                    meteorPosition.x += vector2.x;
-                                    meteorPosition.z += vector2.y;
+                                    var offset = UnityEngine.Random.insideUnitCircle * effectRadius;
+                                    meteorPosition.x += offset.x;
+                                    meteorPosition.z += offset.y;
 
                                     EffectManager.SpawnEffect(meteorStormController.warningEffectPrefab, new EffectData
                                     {
