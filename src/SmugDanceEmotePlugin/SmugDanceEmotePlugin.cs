@@ -386,8 +386,7 @@ namespace SmugDanceEmote
             private static void MusicController_PickCurrentTrack(On.RoR2.MusicController.orig_PickCurrentTrack orig, MusicController self, ref MusicTrackDef newTrack)
             {
                 orig(self, ref newTrack);
-                var activeDeathWish = IsBrotherEXFightActive();
-                if (activeDeathWish)
+                if (IsBrotherEXFightActive())
                 {
                     AkSoundEngine.GetState(akStateBossPhase, out uint state);
                     if (state != oldState)
